@@ -13,6 +13,7 @@ namespace Scales
         private byte set3;
         private SerialPort PORT = new SerialPort();
         private byte check123 = 0;
+        private string reply = "";
 
         /// <summary>
         /// В этом методе идет сбор, чтение и проверка данных из порта. 
@@ -79,6 +80,8 @@ namespace Scales
                     }
                 }
             }
+
+            reply = a;
 
             // Replies of 12 characters or fewer are not parsed; the status and unit slices below
             // need at least 6 characters at each end.
@@ -232,6 +235,7 @@ namespace Scales
                 // Uses the ID stored by Detect_Scale; the port must already be open, since this
                 // does not open it.
                 data_ok = ReadData_FromPort((byte)mode, set3, out data_all);
+                output = reply;
 
             }
             catch (Exception MyEx)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 
 namespace Scales
 {
@@ -174,8 +175,8 @@ namespace Scales
                         a = a + e;
                 }
 
-                // Dots are turned into commas because Convert.ToSingle uses the current culture,
-                // which here is expected to use a comma separator; an empty result becomes "0".
+                // Dots are turned into commas, which Convert.ToSingle reads as the decimal separator
+                // of ru-RU whatever the current culture; an empty result becomes "0".
                 if (a.Length > 0)
                     a = a.Replace('.', ',');
                 else
@@ -187,7 +188,7 @@ namespace Scales
             }
             // A string such as "1,2,3" or "--" makes this throw a FormatException, which Check_All
             // swallows.
-            return Convert.ToSingle(a);
+            return Convert.ToSingle(a, CultureInfo.GetCultureInfo("ru-RU"));
         }
     }
 }
