@@ -10,29 +10,32 @@ namespace Scales.Tests
 {
     public class ScaleTests
     {
-        // Starts stubs/scale.py on a fresh temp path; the caller ends it by its id.
-        private static Process StartScale(string path, int mode, int id, string status, string weight, string unit)
+        private static string TempPort()
         {
+            return Path.Combine(Path.GetTempPath(), "scale-" + Guid.NewGuid().ToString("N"));
+        }
+
+        // Runs the test against stubs/scale.py on a fresh temp path, and ends the stand-in by its id.
+        private static void WithScale(int mode, int id, string status, string weight, string unit, Action<string> test)
+        {
+            string path = TempPort();
             string dir = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "scale.py")))
                 dir = Path.GetDirectoryName(dir);
             Process scale = Process.Start("python3", new[] { Path.Combine(dir, "stubs", "scale.py"),
                 path, mode.ToString(), id.ToString(), status, weight, unit });
-            for (int i = 0; i < 100 && !File.Exists(path); i++)
-                Thread.Sleep(50);
-            return scale;
-        }
-
-        private static void StopScale(Process scale, string path)
-        {
-            scale.Kill();
-            scale.WaitForExit();
-            File.Delete(path);
-        }
-
-        private static string TempPort()
-        {
-            return Path.Combine(Path.GetTempPath(), "scale-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists(path); i++)
+                    Thread.Sleep(50);
+                test(path);
+            }
+            finally
+            {
+                scale.Kill();
+                scale.WaitForExit();
+                File.Delete(path);
+            }
         }
 
         [Theory]
@@ -41,31 +44,19 @@ namespace Scales.Tests
         [InlineData(2)]
         public void Detect_Scale_finds_the_mode_the_scale_answers_in(int mode)
         {
-            string path = TempPort();
-            Process scale = StartScale(path, mode, 7, "ST", "12.50", "kg");
-            try
+            WithScale(mode, 7, "ST", "12.50", "kg", path =>
             {
                 Assert.Equal(mode, new CAS_scale().Detect_Scale(path, 9600, 7));
-            }
-            finally
-            {
-                StopScale(scale, path);
-            }
+            });
         }
 
         [Fact]
         public void Detect_Scale_gives_3_when_the_scale_has_another_id()
         {
-            string path = TempPort();
-            Process scale = StartScale(path, 2, 7, "ST", "12.50", "kg");
-            try
+            WithScale(2, 7, "ST", "12.50", "kg", path =>
             {
                 Assert.Equal(3, new CAS_scale().Detect_Scale(path, 9600, 8));
-            }
-            finally
-            {
-                StopScale(scale, path);
-            }
+            });
         }
 
         [Fact]
@@ -78,9 +69,7 @@ namespace Scales.Tests
         [Fact]
         public void GetDataFromScale_reads_the_weighing_after_Detect_Scale()
         {
-            string path = TempPort();
-            Process scale = StartScale(path, 1, 7, "ST", "12.50", "kg");
-            try
+            WithScale(1, 7, "ST", "12.50", "kg", path =>
             {
                 CAS_scale cas = new CAS_scale();
                 byte mode = cas.Detect_Scale(path, 9600, 7);
@@ -93,19 +82,13 @@ namespace Scales.Tests
                 Assert.Equal(DATA.Unit.Kg, data.unit);
                 Assert.Equal(12.5f, data.weight);
                 Assert.Equal("ST,GS, 12.50 kg\r\n", output);
-            }
-            finally
-            {
-                StopScale(scale, path);
-            }
+            });
         }
 
         [Fact]
         public void A_reply_of_12_characters_or_fewer_is_not_parsed()
         {
-            string path = TempPort();
-            Process scale = StartScale(path, 1, 7, "ST", "1", "g");
-            try
+            WithScale(1, 7, "ST", "1", "g", path =>
             {
                 CAS_scale cas = new CAS_scale();
                 Assert.Equal(3, cas.Detect_Scale(path, 9600, 7));
@@ -113,11 +96,7 @@ namespace Scales.Tests
                 Assert.False(cas.GetDataFromScale((byte)1, out DATA.out_data data, out string output));
                 cas.ClosePort();
                 Assert.Equal("ST,GS, 1 g\r\n", output);
-            }
-            finally
-            {
-                StopScale(scale, path);
-            }
+            });
         }
 
         [Theory]
