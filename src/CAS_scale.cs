@@ -33,7 +33,7 @@ namespace Scales
             out_put.status = DATA.Status.Unknown;
 
             byte[] ASCII_enq = { 5 }, ASCII_dc1 = { 0x11 }, byte_ID = { ID_CI };
-            byte num_bytes = 0;
+            int num_bytes = 0;
             Check check = new Check();
             string a = "", b = "", Status = "", Unit = "";
             long last_time;

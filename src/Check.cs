@@ -20,8 +20,8 @@ namespace Scales
             data.unit = DATA.Unit.Unknown;
             data.status = DATA.Status.Unknown;
             data.weight = 0;
-            // An exception in one check leaves the later fields at their defaults without being
-            // reported.
+            // An exception in one check leaves the later fields at their defaults and the data
+            // counts as bad.
             try
             {
                 data.unit = Unit_Check(unit_str);
@@ -30,6 +30,7 @@ namespace Scales
             }
             catch (Exception)
 			{
+				return false;
 			}
             // Data counts as bad only when unit, status and weight are all unset; any single match
             // is enough to return true.
@@ -175,10 +176,10 @@ namespace Scales
                         a = a + e;
                 }
 
-                // Dots are turned into commas, which Convert.ToSingle reads as the decimal separator
-                // of ru-RU whatever the current culture; an empty result becomes "0".
+                // Commas are turned into dots, which Convert.ToSingle reads as the decimal separator
+                // of the invariant culture whatever the current culture; an empty result becomes "0".
                 if (a.Length > 0)
-                    a = a.Replace('.', ',');
+                    a = a.Replace(',', '.');
                 else
                     a = "0";
             }
@@ -186,9 +187,9 @@ namespace Scales
             {
                 throw new Exception("Weight_Check: " + MyEx.Message, MyEx);
             }
-            // A string such as "1,2,3" or "--" makes this throw a FormatException, which Check_All
-            // swallows.
-            return Convert.ToSingle(a, CultureInfo.GetCultureInfo("ru-RU"));
+            // A string such as "1,2,3" or "--" makes this throw a FormatException, on which
+            // Check_All returns false.
+            return Convert.ToSingle(a, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -113,6 +113,12 @@ namespace Scales.Tests
         }
 
         [Fact]
+        public void Check_All_rejects_a_weight_that_cannot_be_parsed()
+        {
+            Assert.False(new Check().Check_All("ST,GS,", " 1.2.5 k", "5 kg\r\n", out DATA.out_data data));
+        }
+
+        [Fact]
         public void Check_All_reads_a_decimal_point_or_comma_whatever_the_culture()
         {
             CultureInfo.CurrentCulture = new CultureInfo("en-US");
