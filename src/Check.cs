@@ -32,8 +32,8 @@ namespace Scales
 			{
 				return false;
 			}
-            // Data counts as bad only when unit, status and weight are all unset; any single match
-            // is enough to return true.
+            // Otherwise data counts as bad only when unit, status and weight are all unset; any
+            // single match is enough to return true.
             if (data.unit == DATA.Unit.Unknown && data.status == DATA.Status.Unknown && data.weight == 0)
                 data_ok = false;
             
