@@ -8,11 +8,11 @@ namespace Scales
 {
     public class CAS_scale
     {
-        private string set1;
-        private int set2;
-        private byte set3;
+        private string port_name;
+        private int baud_rate;
+        private byte scale_id;
         private SerialPort PORT = new SerialPort();
-        private byte check123 = 0;
+        private byte short_replies = 0;
         private string reply = "";
 
         /// <summary>
@@ -105,17 +105,17 @@ namespace Scales
                 }
 
                 data_ok = check.Check_All(Status, b, Unit, out out_put);
-                check123 = 0;
+                short_replies = 0;
             }
             else
             {
                 // Counts short replies in a row; after more than 50 the counter resets, and the
                 // result stays false either way.
-                check123++;
-                if (check123 > 50)
+                short_replies++;
+                if (short_replies > 50)
                 {
                     data_ok = false;
-                    check123 = 0;
+                    short_replies = 0;
                 }
                 
             }//else
@@ -149,9 +149,9 @@ namespace Scales
         {
             byte mode = 0;
             
-            set1 = Port;
-            set2 = BaudRate;
-            set3 = CI_ID;
+            port_name = Port;
+            baud_rate = BaudRate;
+            scale_id = CI_ID;
 
             try
             {
@@ -234,7 +234,7 @@ namespace Scales
             {
                 // Uses the ID stored by Detect_Scale; the port must already be open, since this
                 // does not open it.
-                data_ok = ReadData_FromPort((byte)mode, set3, out data_all);
+                data_ok = ReadData_FromPort((byte)mode, scale_id, out data_all);
                 output = reply;
 
             }
