@@ -178,7 +178,6 @@ namespace Scales
         private bool SelectMode(byte mode, byte CI_ID)
         {
             bool data_ok = false;
-            int[] b = new int[24];
             try
             {
                 // Each mode gets up to five attempts, each opening and closing the port once.
