@@ -169,10 +169,7 @@ namespace Scales
                 // Keeps only digits, signs and separators; "-  12.5" becomes "-12.5".
                 foreach (char e in weight)
                 {
-                    string c = "";
-                    c = c + e;
-
-                    if (b.Contains(c))
+                    if (b.Contains(e))
                         a = a + e;
                 }
 
