@@ -35,7 +35,7 @@ namespace Scales
             byte[] ASCII_enq = { 5 }, ASCII_dc1 = { 0x11 }, byte_ID = { ID_CI };
             int num_bytes = 0;
             Check check = new Check();
-            string a = "", b = "", Status = "", Unit = "";
+            string received = "", weight_str = "", Status = "", Unit = "";
             long last_time;
 
             if (mode == 1)
@@ -58,7 +58,7 @@ namespace Scales
                 if (PORT.BytesToRead > 0)
                 {
                     byte c = (byte)PORT.ReadByte();
-                    a += (char)c;
+                    received += (char)c;
                     last_time = DateTime.Now.Ticks;
                     num_bytes++;
                 }
@@ -74,37 +74,37 @@ namespace Scales
                 {
                     // A line feed (10) or ETX (3) ends the reply, checked only once at least two
                     // bytes are in, so a lone terminator does not stop the read.
-                    if (a[num_bytes - 1] == 10 || a[num_bytes - 1] == 3)
+                    if (received[num_bytes - 1] == 10 || received[num_bytes - 1] == 3)
                     {
                         break;
                     }
                 }
             }
 
-            reply = a;
+            reply = received;
 
             // Replies of 12 characters or fewer are not parsed; the status and unit slices below
             // need at least 6 characters at each end.
-            if (a.Length > 12)
+            if (received.Length > 12)
             {
                 // The first 6 characters hold the status, the last 6 the unit; for a 14-character
                 // reply they overlap by none and leave 2 in between.
-                Status = a.Remove(6);
-                Unit = a.Remove(0, a.Length - 6);
+                Status = received.Remove(6);
+                Unit = received.Remove(0, received.Length - 6);
 
-                foreach (char c in a)
+                foreach (char c in received)
                 {
                     if (c == ' ' || c == '-')
                     {
                         // The weight runs from the first space or minus sign to 3 characters
                         // before the end, so the sign is kept for Weight_Check.
-                        b = a.Remove(0, a.IndexOf(c));
-                        b = b.Remove(b.Length - 3);
+                        weight_str = received.Remove(0, received.IndexOf(c));
+                        weight_str = weight_str.Remove(weight_str.Length - 3);
                         break;
                     }
                 }
 
-                data_ok = check.Check_All(Status, b, Unit, out out_put);
+                data_ok = check.Check_All(Status, weight_str, Unit, out out_put);
                 short_replies = 0;
             }
             else

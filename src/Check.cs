@@ -161,24 +161,24 @@ namespace Scales
         /// <returns>значения в типе float</returns>
         private float Weight_Check(string weight)
         {
-            string b = "0123456789-+.,";
-            string a = "";
+            string allowed = "0123456789-+.,";
+            string number = "";
 
             try
             {
                 // Keeps only digits, signs and separators; "-  12.5" becomes "-12.5".
                 foreach (char e in weight)
                 {
-                    if (b.Contains(e))
-                        a = a + e;
+                    if (allowed.Contains(e))
+                        number = number + e;
                 }
 
                 // Commas are turned into dots, which Convert.ToSingle reads as the decimal separator
                 // of the invariant culture whatever the current culture; an empty result becomes "0".
-                if (a.Length > 0)
-                    a = a.Replace(',', '.');
+                if (number.Length > 0)
+                    number = number.Replace(',', '.');
                 else
-                    a = "0";
+                    number = "0";
             }
             catch (Exception MyEx)
             {
@@ -186,7 +186,7 @@ namespace Scales
             }
             // A string such as "1,2,3" or "--" makes this throw a FormatException, on which
             // Check_All returns false.
-            return Convert.ToSingle(a, CultureInfo.InvariantCulture);
+            return Convert.ToSingle(number, CultureInfo.InvariantCulture);
         }
     }
 }
